@@ -811,7 +811,7 @@ namespace PSX.NET.EFB.Windows
             this.ContentSection.Visibility = System.Windows.Visibility.Visible;
             this.ImagesContent.Visibility = System.Windows.Visibility.Hidden;
             this.ChartDisplay.Visibility = System.Windows.Visibility.Hidden;
-            this.SimServicesPage.Visibility = System.Windows.Visibility.Hidden;
+            this.SimFreezesPage.Visibility = System.Windows.Visibility.Hidden;
             this.SimServicesPage.Visibility = System.Windows.Visibility.Hidden;
             this.TwitchViewer.Visibility = System.Windows.Visibility.Hidden;
             this.pdfWebViewer.Visibility = System.Windows.Visibility.Hidden;
@@ -867,10 +867,24 @@ namespace PSX.NET.EFB.Windows
 
         private void RotateRight_MouseButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
+            if (this.activePage == MainWindow.ActivePage.LIDO)
+            {
+                System.Windows.Media.Matrix matrix = this.matrixTransform.Matrix;
+                matrix.Rotate(90);
+                this.matrixTransform.Matrix = matrix;
+                this.Chartimage.LayoutTransform = this.matrixTransform;
+            }
         }
 
         private void RotateLeft_MouseButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
+            if (this.activePage == MainWindow.ActivePage.LIDO)
+            {
+                System.Windows.Media.Matrix matrix = this.matrixTransform.Matrix;
+                matrix.Rotate(-90);
+                this.matrixTransform.Matrix = matrix;
+                this.Chartimage.LayoutTransform = this.matrixTransform;
+            }
         }
 
         private void SimControl_MouseButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)

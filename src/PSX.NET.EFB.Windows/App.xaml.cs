@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace PSX.NET.EFB.Windows
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -56,7 +56,10 @@ namespace PSX.NET.EFB.Tests
             this.navdataPro.Files["/chart/EGLL_SID"] = new byte[] { 0xFF, 0xD8, 0xFF };
             NavdataProCharts navdataProCharts = new NavdataProCharts();
             string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "temp", "EGLL_SID.jpg");
-            File.Delete(path);
+            if (File.Exists(path))
+            {
+                File.Delete(path);
+            }
             byte[] shown = null;
             navdataProCharts.LoadingComplete += new NavdataProCharts.Notify(() => shown = File.ReadAllBytes(path));
 

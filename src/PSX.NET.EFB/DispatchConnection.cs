@@ -56,7 +56,15 @@ namespace PSX.NET.EFB
                     string link = (string)map["link"];
                     images.Add(Path.GetFileName(link));
                     descriptions.Add((string)map["name"]);
-                    File.WriteAllBytes(Path.Combine(temp, Path.GetFileName(link)), this.httpClient.GetByteArrayAsync((string)ofp["images"]["directory"] + link).Result);
+                    string path = Path.Combine(temp, Path.GetFileName(link));
+                    byte[] picture = this.httpClient.GetByteArrayAsync((string)ofp["images"]["directory"] + link).Result;
+                    try
+                    {
+                        File.WriteAllBytes(path, picture);
+                    }
+                    catch (IOException) when (File.Exists(path))
+                    {
+                    }
                 }
                 this.FlightNumber = (string)ofp["general"]["flight_number"];
                 this.ScheduledDepatureTime = DateTimeOffset.FromUnixTimeSeconds((long)ofp["times"]["sched_out"]).UtcDateTime.ToString("HHmm");

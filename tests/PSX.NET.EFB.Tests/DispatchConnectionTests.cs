@@ -56,6 +56,24 @@ namespace PSX.NET.EFB.Tests
         }
 
         [Fact]
+        public void AMapInUseKeepsItsCopyAndTheFlightLoads()
+        {
+            this.Serve("<pre><!--BKMK///OFP///0-->BAW117\n</pre>");
+            this.dispatch.Files["/maps/route.jpg"] = new byte[] { 4, 5, 6 };
+            string map = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "temp", "route.jpg");
+            Directory.CreateDirectory(Path.GetDirectoryName(map));
+            File.WriteAllBytes(map, new byte[] { 1, 2, 3 });
+
+            using (new FileStream(map, FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                this.Connect().LoadFlightData("efb.user@example.com");
+            }
+
+            Assert.Equal((0, 1), (this.failed, this.completed));
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(map));
+        }
+
+        [Fact]
         public void EachFailureRaisesFailed()
         {
             this.dispatch.Files["/flights/efb.user@example.com.json"] = Encoding.UTF8.GetBytes("<html>Dispatch is closed</html>");
@@ -63,10 +81,12 @@ namespace PSX.NET.EFB.Tests
 
             dispatchConnection.LoadFlightData("nobody@example.com");
             dispatchConnection.LoadFlightData("efb.user@example.com");
+            this.Serve("<pre><!--BKMK///OFP///0-->BAW117\n</pre>");
+            dispatchConnection.LoadFlightData("efb.user@example.com");
             new Settings { DispatchURL = "http://127.0.0.1:" + TestHttpServer.FreePort() + "/" }.SaveConfig();
             this.Connect().LoadFlightData("efb.user@example.com");
 
-            Assert.Equal((3, 0), (this.failed, this.completed));
+            Assert.Equal((4, 0), (this.failed, this.completed));
         }
 
         private static string Title(string page)

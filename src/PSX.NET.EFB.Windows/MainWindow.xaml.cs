@@ -117,6 +117,8 @@ namespace PSX.NET.EFB.Windows
             {
                 this.PopulateInfoPanel();
                 this.flightPlanCurrentPage = 0;
+                this.imagesCurrentPage = 0;
+                this.selectedChartIndex = 0;
                 this.PopulatePlanStackPanel();
                 System.String planOnly = ReturnPlanTextOnly(dispatchConnection.PlanHTMLPages[flightPlanCurrentPage]);
                 this.PopulateFlightPlanContent(planOnly);

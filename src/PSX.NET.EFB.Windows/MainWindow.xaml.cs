@@ -281,7 +281,6 @@ namespace PSX.NET.EFB.Windows
         private void PopulatePlanStackPanel()
         {
             this.LeftStackPanel.Children.Clear();
-            List<System.Windows.Controls.TextBlock> textBlocks = new System.Collections.Generic.List<System.Windows.Controls.TextBlock>();
             int index = 0;
             foreach (System.String htmlPage in dispatchConnection.PlanHTMLPages)
             {
@@ -291,32 +290,32 @@ namespace PSX.NET.EFB.Windows
                 borderContent.VerticalAlignment = System.Windows.VerticalAlignment.Bottom;
                 borderContent.Margin = new System.Windows.Thickness(3, 1, 3, 1);
 
-                System.Windows.Controls.Label readChecks = new System.Windows.Controls.Label();
-                readChecks.Name = "LeftButtons" + index.ToString();
-                readChecks.Height = 50;
-                readChecks.FontSize = 20;
-                readChecks.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
-                readChecks.VerticalContentAlignment = System.Windows.VerticalAlignment.Center;
-                readChecks.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Center;
-                readChecks.VerticalAlignment = System.Windows.VerticalAlignment.Center;
-                readChecks.MouseDown += new System.Windows.Input.MouseButtonEventHandler(this.Textblock_MouseDown);
-                readChecks.Width = 218;
+                System.Windows.Controls.Label displayData = new System.Windows.Controls.Label();
+                displayData.Name = "LeftButtons" + index.ToString();
+                displayData.Height = 50;
+                displayData.FontSize = 20;
+                displayData.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
+                displayData.VerticalContentAlignment = System.Windows.VerticalAlignment.Center;
+                displayData.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Center;
+                displayData.VerticalAlignment = System.Windows.VerticalAlignment.Center;
+                displayData.MouseDown += new System.Windows.Input.MouseButtonEventHandler(this.Textblock_MouseDown);
+                displayData.Width = 218;
                 if (index == this.flightPlanCurrentPage)
                 {
-                    readChecks.Foreground = System.Windows.Media.Brushes.White;
+                    displayData.Foreground = System.Windows.Media.Brushes.White;
                     borderContent.Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(153, 153, 153, 153));
                 }
                 else
                 {
-                    readChecks.Foreground = System.Windows.Media.Brushes.Black;
+                    displayData.Foreground = System.Windows.Media.Brushes.Black;
                     borderContent.Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(221, 221, 221, 221));
                 }
                 int startLoc = htmlPage.IndexOf("<!--BKMK///") + 11;
                 int endLoc = htmlPage.IndexOf("-->") - 4;
                 System.String text = htmlPage.Substring(startLoc, endLoc - startLoc);
-                readChecks.Content = text;
+                displayData.Content = text;
 
-                borderContent.Child = readChecks;
+                borderContent.Child = displayData;
                 this.LeftStackPanel.Children.Add( borderContent);
                 index++;
             }
@@ -333,40 +332,39 @@ namespace PSX.NET.EFB.Windows
         private void PopulateImagesStackPanel()
         {
             this.LeftStackPanel.Children.Clear();
-            System.Collections.Generic.List<System.Windows.Controls.TextBlock> list = new System.Collections.Generic.List<System.Windows.Controls.TextBlock>();
-            int num = 0;
-            foreach (System.String text in this.dispatchConnection.PlanImagesDescriptions)
+            int index = 0;
+            foreach (System.String description in this.dispatchConnection.PlanImagesDescriptions)
             {
                 System.Windows.Controls.Border borderContent = new System.Windows.Controls.Border();
                 borderContent.Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(221, 221, 221, 221));
                 borderContent.Height = 50;
                 borderContent.Margin = new System.Windows.Thickness(3, 1, 3, 1);
                 borderContent.VerticalAlignment = System.Windows.VerticalAlignment.Bottom;
-                System.Windows.Controls.Label readChecks = new System.Windows.Controls.Label();
-                readChecks.Name = "LeftButtons" + num.ToString();
-                readChecks.Height = (50);
-                readChecks.FontSize = (20);
-                readChecks.HorizontalAlignment = (System.Windows.HorizontalAlignment.Left);
-                readChecks.VerticalContentAlignment = (System.Windows.VerticalAlignment.Center);
-                readChecks.HorizontalContentAlignment = (System.Windows.HorizontalAlignment.Center);
-                readChecks.VerticalAlignment = (System.Windows.VerticalAlignment.Center);
-                readChecks.MouseDown += new System.Windows.Input.MouseButtonEventHandler(this.ImagesText_MouseDown);
-                readChecks.Width = (218);
-                if (num == this.imagesCurrentPage)
+                System.Windows.Controls.Label displayData = new System.Windows.Controls.Label();
+                displayData.Name = "LeftButtons" + index.ToString();
+                displayData.Height = (50);
+                displayData.FontSize = (20);
+                displayData.HorizontalAlignment = (System.Windows.HorizontalAlignment.Left);
+                displayData.VerticalContentAlignment = (System.Windows.VerticalAlignment.Center);
+                displayData.HorizontalContentAlignment = (System.Windows.HorizontalAlignment.Center);
+                displayData.VerticalAlignment = (System.Windows.VerticalAlignment.Center);
+                displayData.MouseDown += new System.Windows.Input.MouseButtonEventHandler(this.ImagesText_MouseDown);
+                displayData.Width = (218);
+                if (index == this.imagesCurrentPage)
                 {
-                    readChecks.Foreground = (System.Windows.Media.Brushes.White);
+                    displayData.Foreground = (System.Windows.Media.Brushes.White);
                     borderContent.Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(153, 153, 153, 153));
                 }
                 else
                 {
-                    readChecks.Foreground = (System.Windows.Media.Brushes.Black);
+                    displayData.Foreground = (System.Windows.Media.Brushes.Black);
                     borderContent.Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(221, 221, 221, 221));
                 }
-                readChecks.Content = text;
+                displayData.Content = description;
 
-                borderContent.Child = readChecks;
+                borderContent.Child = displayData;
                 this.LeftStackPanel.Children.Add(borderContent);
-                num++;
+                index++;
             }
         }
 
@@ -503,15 +501,15 @@ namespace PSX.NET.EFB.Windows
         {
 
             List<System.String> list = Directory.GetFiles("Documents\\RIM", "*.pdf", SearchOption.AllDirectories).ToList<System.String>();
-            System.String text = list.Find(delegate (System.String x)
+            System.String deptBrief = list.Find(delegate (System.String x)
             {
                 return x.Contains(this.dispatchConnection.OriginICAO + ".pdf");
             });
-            System.String text2 = list.Find(delegate (System.String x)
+            System.String destBrief = list.Find(delegate (System.String x)
             {
                 return x.Contains(this.dispatchConnection.DestinationICAO + ".pdf");
             });
-            System.String path = (librarySelected == MainWindow.LibrarySelected.deptBrief) ? text : text2;
+            System.String path = (librarySelected == MainWindow.LibrarySelected.deptBrief) ? deptBrief : destBrief;
             System.String fullPath = System.Environment.CurrentDirectory + "\\" + path;
             if (File.Exists(fullPath))
             {

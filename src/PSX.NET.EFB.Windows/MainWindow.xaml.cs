@@ -169,8 +169,7 @@ namespace PSX.NET.EFB.Windows
                 this.twitchData.TextWrapping = System.Windows.TextWrapping.Wrap;
                 foreach (System.String message in twitchChat.chatMessages)
                 {
-                    System.Windows.Controls.TextBlock textBlock = this.twitchData;
-                    textBlock.Text = textBlock.Text + "[" + System.DateTime.Now.ToString("HH:mm") + "] " + message + "\n";
+                    this.twitchData.Text = this.twitchData.Text + "[" + System.DateTime.Now.ToString("HH:mm") + "] " + message + "\n";
                 }
                 
                 TwitchViewer.ScrollToBottom();
@@ -342,22 +341,22 @@ namespace PSX.NET.EFB.Windows
                 borderContent.VerticalAlignment = System.Windows.VerticalAlignment.Bottom;
                 System.Windows.Controls.Label displayData = new System.Windows.Controls.Label();
                 displayData.Name = "LeftButtons" + index.ToString();
-                displayData.Height = (50);
-                displayData.FontSize = (20);
-                displayData.HorizontalAlignment = (System.Windows.HorizontalAlignment.Left);
-                displayData.VerticalContentAlignment = (System.Windows.VerticalAlignment.Center);
-                displayData.HorizontalContentAlignment = (System.Windows.HorizontalAlignment.Center);
-                displayData.VerticalAlignment = (System.Windows.VerticalAlignment.Center);
+                displayData.Height = 50;
+                displayData.FontSize = 20;
+                displayData.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
+                displayData.VerticalContentAlignment = System.Windows.VerticalAlignment.Center;
+                displayData.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Center;
+                displayData.VerticalAlignment = System.Windows.VerticalAlignment.Center;
                 displayData.MouseDown += new System.Windows.Input.MouseButtonEventHandler(this.ImagesText_MouseDown);
-                displayData.Width = (218);
+                displayData.Width = 218;
                 if (index == this.imagesCurrentPage)
                 {
-                    displayData.Foreground = (System.Windows.Media.Brushes.White);
+                    displayData.Foreground = System.Windows.Media.Brushes.White;
                     borderContent.Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(153, 153, 153, 153));
                 }
                 else
                 {
-                    displayData.Foreground = (System.Windows.Media.Brushes.Black);
+                    displayData.Foreground = System.Windows.Media.Brushes.Black;
                     borderContent.Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(221, 221, 221, 221));
                 }
                 displayData.Content = description;
@@ -568,8 +567,7 @@ namespace PSX.NET.EFB.Windows
             this.SimServicesPage.Visibility = System.Windows.Visibility.Hidden;
             this.TwitchViewer.Visibility = System.Windows.Visibility.Hidden;
             this.ContentSection.Content = null;
-            MainWindow.LibrarySelected librarySelected = this.librarySelected;
-            if (librarySelected == LibrarySelected.deptBrief || librarySelected == LibrarySelected.arrBrief)
+            if (this.librarySelected == LibrarySelected.deptBrief || this.librarySelected == LibrarySelected.arrBrief)
             {
                 this.DrawDeptArrBrief(this.librarySelected);
             }
@@ -621,16 +619,16 @@ namespace PSX.NET.EFB.Windows
                     }
                     try
                     {
-                        this.navdataPro.DownloadChart(((dynamic)chartsList[selectedChartIndex])["chart_id"].ToString().ToUpper());
+                        this.navdataPro.DownloadChart(chartsList[selectedChartIndex]["chart_id"].ToString().ToUpper());
                         for (int i = 0; i < chartsList.Count; i++)
                         {
                             if (selectedChartIndex == i)
                             {
-                                this.DrawStackButton(((dynamic)chartsList[i])["chart_name"].ToString().ToUpper(), "Chart_" + i.ToString(), true, ((dynamic)chartsList[i])["chart_type"].ToString().ToUpper());
+                                this.DrawStackButton(chartsList[i]["chart_name"].ToString().ToUpper(), "Chart_" + i.ToString(), true, chartsList[i]["chart_type"].ToString().ToUpper());
                             }
                             else
                             {
-                                this.DrawStackButton(((dynamic)chartsList[i])["chart_name"].ToString().ToUpper(), "Chart_" + i.ToString(), false, ((dynamic)chartsList[i])["chart_type"].ToString().ToUpper());
+                                this.DrawStackButton(chartsList[i]["chart_name"].ToString().ToUpper(), "Chart_" + i.ToString(), false, chartsList[i]["chart_type"].ToString().ToUpper());
                             }
                         }
                     }
@@ -734,7 +732,7 @@ namespace PSX.NET.EFB.Windows
                 this.ContentSection.Content = null;
                 return;
             }
-            this.Chartimage.Source = new System.Windows.Media.Imaging.BitmapImage(new System.Uri(System.AppDomain.CurrentDomain.BaseDirectory + "\\temp\\" + ((dynamic)chartsList[selectedChartIndex])["chart_id"].ToString().ToUpper() + ".jpg"));
+            this.Chartimage.Source = new System.Windows.Media.Imaging.BitmapImage(new System.Uri(System.AppDomain.CurrentDomain.BaseDirectory + "\\temp\\" + chartsList[selectedChartIndex]["chart_id"].ToString().ToUpper() + ".jpg"));
             this.Chartimage.Width = 1100;
             this.ChartDisplay.Content = this.Chartimage;
             if (this.DarkMode)
@@ -757,7 +755,7 @@ namespace PSX.NET.EFB.Windows
             {
                 this.lidoSelected = MainWindow.LidoSelected.Chart;
                 this.selectedChartIndex = System.Convert.ToInt32(senderElement.Name.Replace("Chart_", ""));
-                this.navdataPro.DownloadChart(((dynamic)chartsList[selectedChartIndex])["chart_id"].ToString().ToUpper());
+                this.navdataPro.DownloadChart(chartsList[selectedChartIndex]["chart_id"].ToString().ToUpper());
                 this.PopulateLIDOStackPanel();
             }
             if (senderElement.Name == "DEPT")
@@ -1210,8 +1208,8 @@ namespace PSX.NET.EFB.Windows
             {
                 case "97":
                 case "78":
-                    this.btnPushCenter.Content = ("Straight");
-                    this.btnPushCenter.Width = (113);
+                    this.btnPushCenter.Content = "Straight";
+                    this.btnPushCenter.Width = 113;
                     this.btnPushLeft.Visibility = System.Windows.Visibility.Visible;
                     this.btnPushRight.Visibility = System.Windows.Visibility.Visible;
                     this.btnPushCenter.Visibility = System.Windows.Visibility.Visible;
@@ -1288,7 +1286,7 @@ namespace PSX.NET.EFB.Windows
             switch (psxSocket.AutoMan)
             {
                 case 0:
-                    this.lblDoorState.Content = ("DOORS ARE AUTOMATIC");
+                    this.lblDoorState.Content = "DOORS ARE AUTOMATIC";
                     this.lblDoorState.Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 102, 255, 102));
                     break;
 
@@ -1296,7 +1294,7 @@ namespace PSX.NET.EFB.Windows
             switch (psxSocket.AutoMan)
             {
                 case 636664:
-                    this.lblDoorState.Content = ("DOORS ARE MANUAL");
+                    this.lblDoorState.Content = "DOORS ARE MANUAL";
                     this.lblDoorState.Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 255, 102, 102));
                     break;
             }
